@@ -96,7 +96,7 @@ namespace Generate
 			try
 			{
 				if(openFileDialog1.ShowDialog() != DialogResult.OK) 
-					Application.ExitThread();
+					Environment.Exit(0);
 				
 				// Remembering the chosen folder makes later files and the save dialogs look there
 				// first.
