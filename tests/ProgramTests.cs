@@ -45,13 +45,22 @@ public class ProgramTests
 		Process program = Process.Start(new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Generate.exe")) { WorkingDirectory = folder, UseShellExecute = false });
 		foreach(string[] dialog in dialogs)
 		{
-			string find = "search --sync --onlyvisible --name \"^" + dialog[0] + "$\" ";
+			// A search ends with BadWindow, printing nothing, when a window closes under it: search again.
+			string window = "";
+			for(int i = 0; window == "" && i < 3; i++)
+				window = Xdotool("search --sync --onlyvisible --name \"^" + dialog[0] + "$\"").Split('\n')[0];
 			if(dialog.Length > 2)
-				Process.Start("xdotool", find + "type --window %1 " + dialog[2]).WaitForExit(30000);
-			Process.Start("xdotool", find + "key --window %1 " + dialog[1]).WaitForExit(30000);
+				Xdotool("type --window " + window + " " + dialog[2]);
+			Xdotool("key --window " + window + " " + dialog[1]);
 		}
 		Assert.True(program.WaitForExit(60000));
 		return program.ExitCode;
+	}
+
+	private static string Xdotool(string args)
+	{
+		Process xdotool = Process.Start(new ProcessStartInfo("timeout", "30 xdotool " + args) { UseShellExecute = false, RedirectStandardOutput = true });
+		return xdotool.StandardOutput.ReadToEnd().Trim();
 	}
 
 	[Fact]
