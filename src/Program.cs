@@ -77,8 +77,11 @@ namespace Generate
 			{
 				// Each pass takes every remaining file whose dependencies are all already listed,
 				// so a file always comes after what it needs. With A (no deps), B needing A and C
-				// needing B, the passes yield A, then B, then C.
+				// needing B, the passes yield A, then B, then C. A pass that takes nothing means a
+				// dependency is not listed or is circular.
 				List<FII> group = files.Where(f => !f.Value.Any() || f.Value.All(manifest.Contains)).ToList();
+				if(!group.Any())
+					throw new InvalidDataException(string.Format("Cannot order {0}: a dependency is not listed in {1} or is circular.", string.Join(", ", files.Select(f => f.Key)), Manifest));
 				manifest.AddRange(group.Select(f => f.Key));
 				group.ForEach(l => files.Remove(l));
 			}
