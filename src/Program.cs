@@ -8,7 +8,7 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using Yahoo.Yui.Compressor;
 using KVP = System.Collections.Generic.KeyValuePair<string,string>;
-using FII = System.Collections.Generic.KeyValuePair<string,string[]>;
+using FileDependencies = System.Collections.Generic.KeyValuePair<string,string[]>;
 
 namespace Generate
 {
@@ -70,7 +70,7 @@ namespace Generate
 
 			XElement source = XElement.Parse(File.ReadAllText(path));
 
-			List<FII> files = source.XPathSelectElements("file").Select(f => new FII(f.Attribute("name").Value, f.XPathSelectElements("dependency").Select(d => d.Attribute("name").Value).ToArray())).ToList();
+			List<FileDependencies> files = source.XPathSelectElements("file").Select(f => new FileDependencies(f.Attribute("name").Value, f.XPathSelectElements("dependency").Select(d => d.Attribute("name").Value).ToArray())).ToList();
 			List<string> manifest = new List<string>();
 			
 			while(files.Any())
@@ -79,7 +79,7 @@ namespace Generate
 				// so a file always comes after what it needs. With A (no deps), B needing A and C
 				// needing B, the passes yield A, then B, then C. A pass that takes nothing means a
 				// dependency is not listed or is circular.
-				List<FII> group = files.Where(f => !f.Value.Any() || f.Value.All(manifest.Contains)).ToList();
+				List<FileDependencies> group = files.Where(f => !f.Value.Any() || f.Value.All(manifest.Contains)).ToList();
 				if(!group.Any())
 					throw new InvalidDataException(string.Format("Cannot order {0}: a dependency is not listed in {1} or is circular.", string.Join(", ", files.Select(f => f.Key)), Manifest));
 				manifest.AddRange(group.Select(f => f.Key));
