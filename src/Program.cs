@@ -38,9 +38,8 @@ namespace Generate
 
 		private static string CompressPackage(string package)
 		{
-			Compressor min = new JavaScriptCompressor();
-			string res = min.Compress(package);
-			return res;
+			Compressor compressor = new JavaScriptCompressor();
+			return compressor.Compress(package);
 		}
 
 		private static string LoadPackage(string[] manifest)
@@ -49,7 +48,7 @@ namespace Generate
 
 			// Each file is preceded by a comment holding its manifest name, so its origin stays
 			// visible in the joined script.
-			string package = string.Join("\r\n", files.Select(c => string.Format("/*{0}*/\r\n{1}\r\n",c.Key,c.Value).ToString()));
+			string package = string.Join("\r\n", files.Select(c => string.Format("/*{0}*/\r\n{1}\r\n",c.Key,c.Value)));
 			return package.Trim();
 		}
 
