@@ -31,9 +31,9 @@ namespace Generate
 			string[] manifest = LoadManifest();
 			string package = LoadPackage(manifest);
 			// Both copies are built before any save dialog is shown.
-			string compr = CompressPackage(package);
+			string compressed = CompressPackage(package);
 			SaveFile("interaction-lib.js", package);
-			SaveFile("interaction-lib.min.js", compr);
+			SaveFile("interaction-lib.min.js", compressed);
 		}
 
 		private static string CompressPackage(string package)
